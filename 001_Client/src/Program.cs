@@ -1,0 +1,73 @@
+using System;
+using System.Windows.Forms;
+using System.Text;
+using ESBasic;
+using ESPlus.Rapid;
+using ESPlus.Application.CustomizeInfo;
+
+namespace Client
+{
+    static class Program
+    {
+        /// <summary>
+        /// 应用程序的主入口点。
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            IRapidPassiveEngine clientEngine = RapidEngineFactory.CreatePassiveEngine();
+
+            ClientHandler clientHandler = new ClientHandler();
+            Form_Login form_Login = new Form_Login(clientEngine, clientHandler);
+            // ShowDialog blocks until login closes, so SelfUserID is read after login.
+            form_Login.ShowDialog();
+            Form_Client form_Client = new Form_Client(clientEngine, form_Login.SelfUserID);
+
+            // clientForm is null until this line, and HandleInformation dereferences it.
+            clientHandler.ClientForm = form_Client;
+            
+            Application.Run(form_Client);
+        }
+    }
+
+    public class ClientHandler : ICustomizeHandler
+    {
+        private Form_Client clientForm; 
+        public Form_Client ClientForm
+        {
+            get { return clientForm; }
+            set { clientForm = value; }
+        }
+
+        public void HandleInformation(string sourceUserID, int informationType, byte[] info)
+        {
+            // Only type 0 is handled. Other types are silently ignored.
+            if (informationType == 0)
+            {
+                if (clientForm.InvokeRequired)
+                {
+                    // Invoke blocks the calling thread until the UI has shown the message, then
+                    // this method runs again on the UI thread.
+                    clientForm.Invoke(new CbGeneric<string, int, byte[]>(HandleInformation), sourceUserID, informationType, info);
+                }
+                else
+                {
+                    string msg = Encoding.UTF8.GetString(info);
+                    clientForm.ShowChatMsg(sourceUserID, msg);
+                }
+            }
+        }
+
+        #region ICustomizeHandler 成员
+
+        public byte[] HandleQuery(string sourceUserID, int informationType, byte[] info)
+        {
+            // Every query gets a null reply.
+            return null;
+        }
+
+        #endregion
+    }
+}
