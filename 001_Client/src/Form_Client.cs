@@ -142,14 +142,14 @@ namespace Client
             byte[] info = Encoding.UTF8.GetBytes(msg);
             // Type 0 is the only type ClientHandler shows as chat. UTF-8 must match its decoding.
             clientEngine.CustomizeOutter.Send(targetUserID, 0, info);
-            // The sender's own message is echoed locally here.
+            // The sender's own message is echoed locally here, and only the sender's input is cleared.
             this.ShowChatMsg(selfUserID, msg);
+            this.textBox_Input.Text = "";
         }
 
 
         /// <summary>
-        /// Touches controls, so it must run on the UI thread. It also clears the input box, even
-        /// for incoming messages.
+        /// Touches controls, so it must run on the UI thread. It leaves the input box alone.
         /// </summary>
         public void  ShowChatMsg( string UserID, string msg)
         {
@@ -157,7 +157,6 @@ namespace Client
             this.richTextBox_Output.AppendText(msg + "\n");
 
             this.richTextBox_Output.ScrollToCaret();
-            this.textBox_Input.Text = "";
         }
 
         private void button_Video_Click(object sender, EventArgs e)

@@ -1,0 +1,38 @@
+using System.ComponentModel;
+using System.Windows.Forms;
+
+namespace Server
+{
+	 /// <summary>
+	 /// The server's main window. Closing it ends Application.Run, and with it the program and
+	 /// both servers.
+	 /// </summary>
+	 public class Form_Server : Form
+	{
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && (components != null))
+			{
+				components.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+
+		private void InitializeComponent()
+		{
+		    this.SuspendLayout();
+		    this.AutoScaleDimensions = new System.Drawing.SizeF(8F, 15F);
+		    this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+		    this.ClientSize = new System.Drawing.Size(282, 120);
+		    this.Name = "Form_Server";
+		    this.Text = "服务器：消息 2000，多媒体 2400";
+		    this.ResumeLayout(false);
+		}
+		private IContainer components = null;
+
+		public Form_Server()
+		{
+		    InitializeComponent();
+		}
+	}
+}
