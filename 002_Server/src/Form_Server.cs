@@ -25,7 +25,7 @@ namespace Server
 		    this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 		    this.ClientSize = new System.Drawing.Size(282, 120);
 		    this.Name = "Form_Server";
-		    this.Text = "服务器：消息 2000，多媒体 2400";
+		    this.Text = "服务器";
 		    this.ResumeLayout(false);
 		}
 		private IContainer components = null;
