@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Configuration;
 using System.Windows.Forms;
 using ESPlus.Rapid;
@@ -21,15 +20,6 @@ namespace Client
         ClientHandler clientHandler;
 
         public string SelfUserID { get; private set; }
-
-		protected override void Dispose(bool disposing)
-		{
-			if (disposing && (components != null))
-			{
-				components.Dispose();
-			}
-			base.Dispose(disposing);
-		}
 
 		private void InitializeComponent()
 		{
@@ -63,7 +53,6 @@ namespace Client
 		    this.ResumeLayout(false);
 		    this.PerformLayout();
 		}
-		private IContainer components = null;
 
 		public Form_Login(IRapidPassiveEngine _clientEngine, ClientHandler _clientHandler)
 		{

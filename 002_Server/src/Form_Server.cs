@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Windows.Forms;
 
 namespace Server
@@ -9,15 +8,6 @@ namespace Server
 	 /// </summary>
 	 public class Form_Server : Form
 	{
-		protected override void Dispose(bool disposing)
-		{
-			if (disposing && (components != null))
-			{
-				components.Dispose();
-			}
-			base.Dispose(disposing);
-		}
-
 		private void InitializeComponent()
 		{
 		    this.SuspendLayout();
@@ -28,7 +18,6 @@ namespace Server
 		    this.Text = "服务器";
 		    this.ResumeLayout(false);
 		}
-		private IContainer components = null;
 
 		public Form_Server()
 		{
