@@ -41,7 +41,7 @@ public class ChatTests : IClassFixture<ServerProcess>
     private static Control Find(Form form, string name) { return form.Controls.Find(name, true)[0]; }
 
     /// <summary>Logs a user on through the login window and opens the chat window, as Program.Main does.</summary>
-    private static Form_Client LogOn(string userID)
+    private static Form_Client LogOn(string userID, Action afterLogin = null)
     {
         IRapidPassiveEngine clientEngine = RapidEngineFactory.CreatePassiveEngine();
         ClientHandler clientHandler = new ClientHandler();
@@ -50,6 +50,7 @@ public class ChatTests : IClassFixture<ServerProcess>
         Find(form_Login, "textBox_UserID").Text = userID;
         ((Button)Find(form_Login, "button_Login")).PerformClick();
         Assert.Equal(userID, form_Login.SelfUserID);
+        if (afterLogin != null) afterLogin();
         Form_Client form_Client = new Form_Client(clientEngine, form_Login.SelfUserID);
         clientHandler.ClientForm = form_Client;
         form_Client.Show();
@@ -69,6 +70,20 @@ public class ChatTests : IClassFixture<ServerProcess>
         Assert.StartsWith("alice  ", Find(bob, "richTextBox_Output").Text);
         Assert.Equal("", Find(alice, "textBox_Input").Text);
         Assert.Equal("半句", Find(bob, "textBox_Input").Text);
+    }
+
+    [Fact]
+    public void TextThatArrivesBeforeTheChatWindowOpensShowsInIt()
+    {
+        Form_Client erin = LogOn("erin");
+        Form_Client dave = LogOn("dave", () =>
+        {
+            Find(erin, "textBox_TargetUserID").Text = "dave";
+            Find(erin, "textBox_Input").Text = "早";
+            ((Button)Find(erin, "button_Send")).PerformClick();
+            Thread.Sleep(500);
+        });
+        WaitUntil(() => Find(dave, "richTextBox_Output").Text.Contains("早"));
     }
 
     [Fact]

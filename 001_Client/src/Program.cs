@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Text;
+using System.Threading;
 using ESBasic;
 using ESPlus.Rapid;
 using ESPlus.Application.CustomizeInfo;
@@ -25,7 +26,7 @@ namespace Client
             form_Login.ShowDialog();
             Form_Client form_Client = new Form_Client(clientEngine, form_Login.SelfUserID);
 
-            // clientForm is null until this line, and HandleInformation dereferences it.
+            // A message that arrived after login waits in HandleInformation until this line.
             clientHandler.ClientForm = form_Client;
             
             Application.Run(form_Client);
@@ -35,10 +36,17 @@ namespace Client
     public class ClientHandler : ICustomizeHandler
     {
         private Form_Client clientForm; 
+        private readonly ManualResetEvent clientFormReady = new ManualResetEvent(false);
         public Form_Client ClientForm
         {
             get { return clientForm; }
-            set { clientForm = value; }
+            set
+            {
+                clientForm = value;
+                // Invoke needs the window handle, so it is made here on the UI thread.
+                IntPtr handle = clientForm.Handle;
+                clientFormReady.Set();
+            }
         }
 
         public void HandleInformation(string sourceUserID, int informationType, byte[] info)
@@ -46,6 +54,7 @@ namespace Client
             // Only type 0 is handled. Other types are silently ignored.
             if (informationType == 0)
             {
+                clientFormReady.WaitOne();
                 if (clientForm.InvokeRequired)
                 {
                     // Invoke blocks the calling thread until the UI has shown the message, then
