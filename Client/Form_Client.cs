@@ -6,6 +6,7 @@ using System.Text;
 using System.Windows.Forms;
 using ESPlus.Rapid;
 using ESBasic;
+using Core;
 
 namespace Client
 {
@@ -140,8 +141,8 @@ namespace Client
             targetUserID = this.textBox_TargetUserID.Text;
             string msg = this.textBox_Input.Text;
             byte[] info = Encoding.UTF8.GetBytes(msg);
-            // Type 0 is the only type ClientHandler shows as chat. UTF-8 must match its decoding.
-            clientEngine.CustomizeOutter.Send(targetUserID, 0, info);
+            // Chat is the only type ClientHandler shows. UTF-8 must match its decoding.
+            clientEngine.CustomizeOutter.Send(targetUserID, InformationType.Chat, info);
             // The sender's own message is echoed locally here, and only the sender's input is cleared.
             this.ShowChatMsg(selfUserID, msg);
             this.textBox_Input.Text = "";

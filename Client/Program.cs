@@ -5,6 +5,7 @@ using System.Threading;
 using ESBasic;
 using ESPlus.Rapid;
 using ESPlus.Application.CustomizeInfo;
+using Core;
 
 namespace Client
 {
@@ -51,8 +52,8 @@ namespace Client
 
         public void HandleInformation(string sourceUserID, int informationType, byte[] info)
         {
-            // Only type 0 is handled. Other types are silently ignored.
-            if (informationType == 0)
+            // Only Chat is handled. Other types are silently ignored.
+            if (informationType == InformationType.Chat)
             {
                 clientFormReady.WaitOne();
                 if (clientForm.InvokeRequired)
