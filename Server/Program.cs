@@ -30,7 +30,7 @@ namespace Server
             OMCSConfiguration config = new OMCSConfiguration(15, 15, EncodingQuality.Good);
             // Listens on 2400, offset from the engine's port 2000 so both servers can bind
             // separately.
-            IMultimediaServer multiServer = MultimediaServerFactory.CreateMultimediaServer(2000 + 400, defaultVerifier, config, false);
+            IMultimediaServer multiServer = MultimediaServerFactory.CreateMultimediaServer(2400, defaultVerifier, config, false);
             // Run blocks until the window closes, so the process and both servers stay up until
             // then.
             Application.Run(new Form_Server());
